@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Xml;
 
-namespace Torteno.Utilities
+namespace Torteno.Utilities.Xml
 {
     /// <summary>
     /// Utilities for working with XML.
