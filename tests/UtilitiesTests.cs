@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using System.Xml;
 using Torteno.Utilities;
 using Torteno.Utilities.Xml;
@@ -60,36 +58,20 @@ namespace Tests
         }
 
         /// <summary>Answers each request with its method, body and Cookie header as JSON, and sets a cookie.</summary>
-        static string StartEchoServer(int requests)
+        static void Answer(HttpListenerContext context)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Task.Run(() =>
-            {
-                for (int i = 0; i < requests; i++)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    string json = Newtonsoft.Json.JsonConvert.SerializeObject(new Echo { method = context.Request.HttpMethod, body = body, cookie = context.Request.Headers["Cookie"] });
-                    context.Response.AppendHeader("Set-Cookie", "served=yes; path=/");
-                    byte[] bytes = Encoding.UTF8.GetBytes(json);
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-                listener.Stop();
-            });
-            return "http://127.0.0.1:" + port + "/";
+            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new Echo { method = context.Request.HttpMethod, body = body, cookie = context.Request.Headers["Cookie"] });
+            context.Response.AppendHeader("Set-Cookie", "served=yes; path=/");
+            byte[] bytes = Encoding.UTF8.GetBytes(json);
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
         }
 
         [Fact]
         public void WebRequestsSendAndReceiveCookiesAndEncodeFormFields()
         {
-            string url = StartEchoServer(4);
+            string url = Loopback.Start(Answer);
             CookieCollection cookies = new CookieCollection();
             cookies.Add(new Cookie("sent", "1", "/", "127.0.0.1"));
             Dictionary<string, string> fields = new Dictionary<string, string> { { "a", "1 2" }, { "b", "x&y" } };
