@@ -53,9 +53,9 @@ namespace Tests
             NetFlixSession session = SignIn();
 
             // The queue keeps its order and loses the "N- " numbering.
-            Assert.Equal(new[] { "Harbor Lights", "The Paper Senator", "The Last Courier", "Captain Nobody & the Moon" }, session.GetQueue().Values.Select(m => m.Title));
+            Assert.Equal(new[] { "Harbor Lights", "Orbit of Glass", "The Paper Senator", "The Last Courier", "Captain Nobody & the Moon" }, session.GetQueue().Values.Select(m => m.Title));
             Assert.Equal(new long[] { 60010, 60012 }, session.GetMoviesAtHome().Keys);
-            Assert.Equal(new long[] { 70001, 60011, 60001, 60005, 60009 }, session.GetRecommendations().Keys);
+            Assert.Equal(new long[] { 70001, 60011, 60001, 60009, 60003 }, session.GetRecommendations().Keys);
             // The tracking feed holds both kinds; each call keeps its own.
             Assert.Equal(new[] { "Iron Meadow", "Midnight Docket" }, session.GetRecentlyShippedMovies().Values.Select(m => m.Title));
             Assert.Equal(new[] { "Garden Party" }, session.GetRecentlyReceivedMovies().Values.Select(m => m.Title));
@@ -114,7 +114,7 @@ namespace Tests
             session.AddToQueue(60001);
             Assert.Equal(60001, session.GetQueue().Keys.Last());
             session.ReorderQueue(60001, 1);
-            Assert.Equal(new long[] { 60001, 60002, 60004, 60008, 60006 }, session.GetQueue().Keys);
+            Assert.Equal(new long[] { 60001, 60002, 60005, 60004, 60008, 60006 }, session.GetQueue().Keys);
             session.DeleteFromQueue(60001);
             Assert.DoesNotContain(60001, session.GetQueue().Keys);
 

@@ -5,7 +5,9 @@ using System.Net;
 using System.Web;
 using System.Xml;
 using System.Text.RegularExpressions;
-using Common.Newtonsoft.Json;
+using Newtonsoft.Json;
+using Torteno.Utilities;
+using Torteno.Utilities.NetFlix;
 
 namespace Common.Torteno.Utilities.NetFlixAPI {
 	/// <summary>

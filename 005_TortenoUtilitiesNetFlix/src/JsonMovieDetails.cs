@@ -9,6 +9,10 @@ namespace Torteno.Utilities.NetFlix
         /// Id and year arrive as strings and are converted in the MovieDetails constructor.
         /// </summary>
         public string id;
+        /// <summary>
+        /// The id of the series that this movie is an entry of; empty for a whole title.
+        /// </summary>
+        public string parentID;
         public string title;
         public string mpaa;
         public string year;

@@ -10,6 +10,7 @@ namespace Torteno.Utilities.NetFlix
     public class Movie
     {
         protected long id;
+        protected long parentID;
         protected string title = "";
         protected string url = "";
         protected MovieDetails details;
@@ -23,6 +24,7 @@ namespace Torteno.Utilities.NetFlix
         public Movie(long id, string title)
         {
             this.id = id;
+            this.parentID = id;
             this.title = title;
 
             string titleForUrl = title;
@@ -36,6 +38,17 @@ namespace Torteno.Utilities.NetFlix
             url = "http://www.netflix.com/Movies/" + titleForUrl + "/" + id.ToString();
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Movie"/> class from its details.
+        /// </summary>
+        /// <param name="details">The details; a parent ID in them becomes the movie's ParentID.</param>
+        public Movie(JsonMovieDetails details)
+            : this(Convert.ToInt64(details.id), details.title)
+        {
+            if (!string.IsNullOrEmpty(details.parentID))
+                parentID = Convert.ToInt64(details.parentID);
+        }
+
         #region Properties
 
         /// <summary>
@@ -44,6 +57,14 @@ namespace Torteno.Utilities.NetFlix
         public long ID
         {
             get { return id; }
+        }
+
+        /// <summary>
+        /// Gets the ID of the title that the movie belongs to; its own ID unless it is an entry of a series.
+        /// </summary>
+        public long ParentID
+        {
+            get { return parentID; }
         }
 
         /// <summary>

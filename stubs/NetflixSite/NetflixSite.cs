@@ -29,7 +29,7 @@ namespace Stubs
         /// <summary>
         /// How many rows a paged list shows.
         /// </summary>
-        public const int PageSize = 3;
+        public const int PageSize = 2;
 
         protected static int currentPort;
         protected static bool registered;
