@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using MIXer.Ch9;
 using MIXer.Core.Domain;
 using Xunit;
@@ -13,7 +14,7 @@ namespace Tests
     public class MixerTests
     {
         [Fact]
-        public void FeedGivesOneSessionPerEnclosure()
+        public async Task FeedGivesOneSessionPerEnclosure()
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, @"<rss version=""2.0""><channel><title>MIX</title><link>http://localhost/</link><description>d</description>
@@ -23,7 +24,7 @@ namespace Tests
 <item><title>Party</title><description>No video</description><guid>http://localhost/Events/MIX/MIX11/PAR01</guid></item>
 </channel></rss>");
 
-            IList<Session> sessions = Ch9RssFeed.GetFilesFromFeed(new Uri(path), "MIX11").Result;
+            IList<Session> sessions = await Ch9RssFeed.GetFilesFromFeed(new Uri(path), "MIX11");
 
             Assert.Equal(new[] { "KEY01", "KEY01", "HTM01" }, sessions.Select(s => s.SessionCode));
             Assert.Equal(new[] { "http://localhost/KEY01.mp4", "http://localhost/KEY01.wmv", "http://localhost/HTM01.mp4" }, sessions.Select(s => s.VideoUrl.ToString()));

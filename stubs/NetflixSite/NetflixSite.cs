@@ -34,6 +34,8 @@ namespace Stubs
         protected static int currentPort;
         protected static bool registered;
 
+        protected int port;
+
         protected HttpListener listener = new HttpListener();
         protected HashSet<string> sessions = new HashSet<string>();
         protected Dictionary<long, TitleData> titles;
@@ -65,13 +67,13 @@ namespace Stubs
 
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
 
-            currentPort = Port;
+            currentPort = port;
             if (!registered)
             {
                 foreach (string prefix in new[] { "http://www.netflix.com/", "https://www.netflix.com/", "http://rss.netflix.com/" })
@@ -88,11 +90,6 @@ namespace Stubs
         /// Gets the site's state; adds, moves and removals change it.
         /// </summary>
         public SiteData Data { get; private set; }
-
-        /// <summary>
-        /// Gets the port on 127.0.0.1 that the site listens on.
-        /// </summary>
-        public int Port { get; private set; }
 
         /// <summary>
         /// Gets or sets whether the home page announces scheduled maintenance.
