@@ -20,7 +20,7 @@ namespace Tests
             File.WriteAllText(path, @"<rss version=""2.0""><channel><title>MIX</title><link>http://localhost/</link><description>d</description>
 <item><title>Keynote</title><description>Day one</description><guid>http://localhost/Events/MIX/MIX11/KEY01</guid>
 <enclosure url=""http://localhost/KEY01.mp4"" length=""1"" type=""video/mp4""/><enclosure url=""http://localhost/KEY01.wmv"" length=""1"" type=""video/x-ms-wmv""/></item>
-<item><title>HTML5</title><description>Markup</description><link>http://localhost/HTM01</link><guid isPermaLink=""false"">HTM01</guid><enclosure url=""http://localhost/HTM01.mp4"" length=""1"" type=""video/mp4""/></item>
+<item><title>HTML5</title><description>Markup</description><guid isPermaLink=""false"">HTM01</guid><enclosure url=""http://localhost/HTM01.mp4"" length=""1"" type=""video/mp4""/></item>
 <item><title>Party</title><description>No video</description><guid>http://localhost/Events/MIX/MIX11/PAR01</guid></item>
 </channel></rss>");
 

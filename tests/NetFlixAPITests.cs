@@ -125,7 +125,7 @@ namespace Tests
         public void WatchNowGivesPlaylistsStreamsAndPreview()
         {
             MoviePlaylist[] entries = session.GetMoviePlayLists(70001);
-            Assert.Equal(new[] { "Pilot", "The Lighthouse", "Low Tide" }, entries.Select(e => e.Title));
+            Assert.Equal(new[] { "Pilot", "Salt & Silver", "Low Tide" }, entries.Select(e => e.Title));
             Assert.Equal(42, entries[1].Length);
             Assert.Same(entries, session.PlaylistsCache[70001L]);
             Assert.Equal(70011, session.GetMoviePlayList(70001).ID);

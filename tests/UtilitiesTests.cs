@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml;
@@ -28,6 +29,7 @@ namespace Tests
             Assert.Equal("foobars", StringUtilities.Pluralize("foobar"));
             Assert.Equal("person", StringUtilities.Singularize("people"));
             Assert.Equal("status", StringUtilities.Singularize("statuses"));
+            Assert.Equal(new[] { "movie", "series", "shoe" }, new[] { "movies", "series", "shoes" }.Select(StringUtilities.Singularize));
             // "(m)en$" stands before "s$" and the generic rules, so it decides.
             Assert.Equal("woman", StringUtilities.Singularize("women"));
             Assert.Throws<ArgumentException>(() => StringUtilities.Singularize("fish"));

@@ -385,7 +385,7 @@ namespace Common.Torteno.Utilities.NetFlixAPI {
 
                     int i = 0;
                     foreach (Match m in mc) {
-                        string title = m.Groups["title"].Value;
+                        string title = HttpUtility.HtmlDecode(m.Groups["title"].Value);
                         long id = System.Convert.ToInt64(m.Groups["movieid"].Value);
                         int length = (listFormat ? (int)System.Convert.ToInt64(m.Groups["length"].Value) : 0);
                         // The last constructor argument is always an empty string here.

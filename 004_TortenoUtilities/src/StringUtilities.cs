@@ -57,14 +57,14 @@ namespace Torteno.Utilities
             new Regex("(tive)s$",                       RegexOptions.IgnoreCase),   //(archives -> archive)
             new Regex("([lr])ves$",                     RegexOptions.IgnoreCase),   //(halves -> half), (selves -> self)
             new Regex("([^fo])ves$",                    RegexOptions.IgnoreCase),   //(knives -> knife)
-            new Regex("([^aeiouy]|qu)ies$",             RegexOptions.IgnoreCase),   //(ponies -> pony)
             new Regex("(s)eries$",                      RegexOptions.IgnoreCase),   //(series -> series)
             new Regex("(m)ovies$",                      RegexOptions.IgnoreCase),   //(movies -> movie)
+            new Regex("([^aeiouy]|qu)ies$",             RegexOptions.IgnoreCase),   //(ponies -> pony)
             new Regex("(x|ch|ss|sh)es$",                RegexOptions.IgnoreCase),   //(bushes -> bush), (churches -> church), (dresses -> dress), (fixes -> fix)
             new Regex("([m|l])ice$",                    RegexOptions.IgnoreCase),   //(lice -> louse), (mice -> mouse)
             new Regex("(bus)es$",                       RegexOptions.IgnoreCase),   //(buses -> bus)
-            new Regex("(o)es$",                         RegexOptions.IgnoreCase),   //(heroes -> hero)
             new Regex("(shoe)s$",                       RegexOptions.IgnoreCase),   //(shoes -> shoe)
+            new Regex("(o)es$",                         RegexOptions.IgnoreCase),   //(heroes -> hero)
             new Regex("(cris|ax|test)es$",              RegexOptions.IgnoreCase),   //(crises -> crisis), (testes -> testis)
             new Regex("(octop|vir)i$",                  RegexOptions.IgnoreCase),   //(octopi -> octopus), (viri -> virus)
             new Regex("(alias|status)es$",              RegexOptions.IgnoreCase),   //(statuses -> status), (aliases -> alias)
@@ -122,9 +122,9 @@ namespace Torteno.Utilities
             "$1",
             "$1f",
             "$1fe",
-            "$1y",
             "$1eries",
             "$1ovie",
+            "$1y",
             "$1",
             "$1ouse",
             "$1",

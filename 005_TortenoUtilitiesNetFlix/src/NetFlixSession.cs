@@ -199,7 +199,7 @@ namespace Torteno.Utilities.NetFlix
             // No duplicate check is made here, so a movie id that appears twice on the page makes
             // Dictionary.Add throw an ArgumentException.
             foreach (Match match in Regex.Matches(text, @"<a href=""http://www.netflix.com/WatchNowMovie\?movieid=(?<movieID>\d+)(.+?)"">(?<title>[^<]{1}.+?)</a>"))
-                matches.Add(Convert.ToInt64(match.Groups["movieID"].Value), new Movie(Convert.ToInt64(match.Groups["movieID"].Value), match.Groups["title"].Value));
+                matches.Add(Convert.ToInt64(match.Groups["movieID"].Value), new Movie(Convert.ToInt64(match.Groups["movieID"].Value), HttpUtility.HtmlDecode(match.Groups["title"].Value)));
 
             return matches;
         }

@@ -44,7 +44,7 @@ namespace Argotic.Syndication
         internal RssItem(SyndicationItem item)
         {
             Title = item.Title?.Text;
-            Description = item.Summary?.Text;
+            Description = item.Summary?.Text ?? (item.Content as TextSyndicationContent)?.Text;
             Guid = new RssGuid { Value = item.Id };
             Enclosures = item.Links.Where(link => link.RelationshipType == "enclosure")
                                    .Select(link => new RssEnclosure { Url = link.Uri }).ToList();

@@ -1,3 +1,4 @@
+// Part of the stand-in for the web site the NetFlix clients call (see NetflixSite.cs): the site's state, read from site.json.
 using System.Collections.Generic;
 
 namespace Stubs
