@@ -27,6 +27,7 @@ namespace Tests
             Assert.Equal("people", StringUtilities.Pluralize("person"));
             Assert.Equal("halves", StringUtilities.Pluralize("half"));
             Assert.Equal("foobars", StringUtilities.Pluralize("foobar"));
+            Assert.Equal(new[] { "matrices", "indices", "vertices" }, new[] { "matrix", "index", "vertex" }.Select(StringUtilities.Pluralize));
             Assert.Equal("person", StringUtilities.Singularize("people"));
             Assert.Equal("status", StringUtilities.Singularize("statuses"));
             Assert.Equal(new[] { "movie", "series", "shoe" }, new[] { "movies", "series", "shoes" }.Select(StringUtilities.Singularize));

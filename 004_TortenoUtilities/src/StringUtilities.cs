@@ -33,8 +33,8 @@ namespace Torteno.Utilities
             new Regex("(?:([^f])fe|([lr])f)$",  RegexOptions.IgnoreCase),   //half -> halves, safe -> saves, wife -> wives
             new Regex("(hive)$",                RegexOptions.IgnoreCase),   //hive -> hives
             new Regex("([^aeiouy]|qu)y$",       RegexOptions.IgnoreCase),   //spy -> spies
-            new Regex("(x|ch|ss|sh)$",          RegexOptions.IgnoreCase),   //(fix -> fixes), (arch -> arches), (bass -> basses), (marsh > marshes)
             new Regex("(matr|vert|ind)ix|ex$",  RegexOptions.IgnoreCase),   //(matrix -> matrices), (index -> indices)
+            new Regex("(x|ch|ss|sh)$",          RegexOptions.IgnoreCase),   //(fix -> fixes), (arch -> arches), (bass -> basses), (marsh > marshes)
             new Regex("([m|l])ouse$",           RegexOptions.IgnoreCase),   //(mouse -> mice), (louse -> lice)
             new Regex("(quiz)$",                RegexOptions.IgnoreCase),   //(quiz -> quizzes)
 
@@ -97,8 +97,8 @@ namespace Torteno.Utilities
             "$1$2ves",
             "$1s",
             "$1ies",
-            "$1es",
             "$1ices",
+            "$1es",
             "$1ice",
             "$1zes",
 
