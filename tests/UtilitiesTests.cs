@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using Torteno.Utilities;
 using Torteno.Utilities.Xml;
@@ -19,6 +20,12 @@ namespace Tests
             byte[] data = Encoding.ASCII.GetBytes("abc");
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Convert.ToHexStringLower(EncryptionUtilities.ComputeMD5CheckSum(data)));
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Convert.ToHexStringLower(EncryptionUtilities.ComputeMD5CheckSum(new MemoryStream(data))));
+
+            // Callers on several threads at once each get their own data's digest.
+            byte[] block = new byte[1 << 24];
+            string digest = Convert.ToHexStringLower(EncryptionUtilities.ComputeMD5CheckSum(block));
+            Task<string>[] hashes = Enumerable.Range(0, 8).Select(i => Task.Factory.StartNew(() => Convert.ToHexStringLower(i % 2 == 0 ? EncryptionUtilities.ComputeMD5CheckSum(block) : EncryptionUtilities.ComputeMD5CheckSum(new MemoryStream(block))), TaskCreationOptions.LongRunning)).ToArray();
+            Assert.All(hashes, hash => Assert.Equal(digest, hash.Result));
         }
 
         [Fact]

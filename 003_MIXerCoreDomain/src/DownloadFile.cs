@@ -104,8 +104,16 @@ namespace MIXer.Core.Domain
             TaskCompletionSource<string> tcs = new TaskCompletionSource<string>(this.Session.EventCode + this.Session.SessionCode);
             CancellationTokenRegistration ctr = cts.Token.Register(_webClient.CancelAsync);
 
-            _webClient.DownloadFileCompleted += (obj, args) =>
+            // Each call's handlers remove themselves when its download completes, so a later call
+            // does not run them again.
+            AsyncCompletedEventHandler completed = null;
+            DownloadProgressChangedEventHandler progressChanged = null;
+
+            _webClient.DownloadFileCompleted += completed = (obj, args) =>
             {
+                _webClient.DownloadFileCompleted -= completed;
+                _webClient.DownloadProgressChanged -= progressChanged;
+
                 // Once the download has finished, the token no longer triggers CancelAsync.
                 ctr.Dispose();
 
@@ -133,7 +141,7 @@ namespace MIXer.Core.Domain
                 Progress = 0;
             };
 
-            _webClient.DownloadProgressChanged += (obj, args) =>
+            _webClient.DownloadProgressChanged += progressChanged = (obj, args) =>
             {
                 Progress = args.ProgressPercentage;
             };

@@ -26,9 +26,10 @@ namespace Torteno.Utilities
         /// <returns>A byte array with the MD5 checksum of the passed-in value.</returns>
         public static byte[] ComputeMD5CheckSum(byte[] data)
         {
-            // One MD5 instance is shared by every caller through a static field. The result is
-            // always 16 bytes, and a zero-length array still yields a hash.
-            return md5.ComputeHash(data);
+            // One MD5 instance is shared by every caller through a static field, so callers take
+            // turns on it. The result is always 16 bytes, and a zero-length array still yields a hash.
+            lock (md5)
+                return md5.ComputeHash(data);
         }
 
         /// <summary>
@@ -38,9 +39,10 @@ namespace Torteno.Utilities
         /// <returns>A byte array with the MD5 checksum of the passed-in value.</returns>
         public static byte[] ComputeMD5CheckSum(Stream data)
         {
-            // This uses the same shared instance as the byte-array overload. The stream is read
-            // from its current position to its end, and it is not reset or closed here.
-            return md5.ComputeHash(data);
+            // This takes turns on the same shared instance as the byte-array overload. The stream
+            // is read from its current position to its end, and it is not reset or closed here.
+            lock (md5)
+                return md5.ComputeHash(data);
         }
 
         #endregion Methods

@@ -97,11 +97,17 @@ namespace Torteno.Utilities
             StreamReader rdr = new StreamReader(response.GetResponseStream());
             // StreamReader detects a byte order mark and otherwise reads UTF-8. It does not use
             // the charset from the response headers.
-            string output = rdr.ReadToEnd();
-            // Both are closed only after a successful read. If ReadToEnd throws, neither is
-            // closed.
-            rdr.Close();
-            response.Close();
+            string output;
+            // Both are closed whether or not the read succeeds.
+            try
+            {
+                output = rdr.ReadToEnd();
+            }
+            finally
+            {
+                rdr.Close();
+                response.Close();
+            }
 
             // An empty body gives an empty string, not null.
             return output;
@@ -182,8 +188,14 @@ namespace Torteno.Utilities
             Stream stream = request.GetRequestStream();
             // The body must be written and the stream closed before GetResponse is called, or the
             // request is never finished.
-            stream.Write(postData, 0, postData.Length);
-            stream.Close();
+            try
+            {
+                stream.Write(postData, 0, postData.Length);
+            }
+            finally
+            {
+                stream.Close();
+            }
 
             //Get the response, pass it back to the caller
             return (HttpWebResponse)request.GetResponse();
@@ -223,10 +235,17 @@ namespace Torteno.Utilities
             StreamReader rdr = new StreamReader(response.GetResponseStream());
             // The body is decoded by byte order mark detection or as UTF-8, not by the response
             // charset.
-            string output = rdr.ReadToEnd();
-            // Disposal only happens on the success path.
-            rdr.Close();
-            response.Close();
+            string output;
+            // Both are closed whether or not the read succeeds.
+            try
+            {
+                output = rdr.ReadToEnd();
+            }
+            finally
+            {
+                rdr.Close();
+                response.Close();
+            }
 
             // An empty body gives an empty string.
             return output;

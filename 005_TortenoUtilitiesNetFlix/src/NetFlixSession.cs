@@ -196,10 +196,10 @@ namespace Torteno.Utilities.NetFlix
 
             Dictionary<long, Movie> matches = new Dictionary<long, Movie>();
 
-            // No duplicate check is made here, so a movie id that appears twice on the page makes
-            // Dictionary.Add throw an ArgumentException.
+            // A movie id that appears twice on the page keeps the title of its first link.
             foreach (Match match in Regex.Matches(text, @"<a href=""http://www.netflix.com/WatchNowMovie\?movieid=(?<movieID>\d+)(.+?)"">(?<title>[^<]{1}.+?)</a>"))
-                matches.Add(Convert.ToInt64(match.Groups["movieID"].Value), new Movie(Convert.ToInt64(match.Groups["movieID"].Value), HttpUtility.HtmlDecode(match.Groups["title"].Value)));
+                if (!matches.ContainsKey(Convert.ToInt64(match.Groups["movieID"].Value)))
+                    matches.Add(Convert.ToInt64(match.Groups["movieID"].Value), new Movie(Convert.ToInt64(match.Groups["movieID"].Value), HttpUtility.HtmlDecode(match.Groups["title"].Value)));
 
             return matches;
         }
@@ -327,8 +327,9 @@ namespace Torteno.Utilities.NetFlix
                 if (!string.IsNullOrEmpty(itemTitle))
                 {
                     long movieID = Convert.ToInt64(Regex.Match(item.SelectSingleNode("link").InnerText, @"http://www.netflix.com/Movie/.+?/(?<id>\d+)").Groups["id"].Value);
-                    // A movie id repeated in the feed makes Add throw an ArgumentException.
-                    movies.Add(movieID, new Movie(movieID, itemTitle));
+                    // A movie id repeated in the feed keeps its first item.
+                    if (!movies.ContainsKey(movieID))
+                        movies.Add(movieID, new Movie(movieID, itemTitle));
                 }
             }
 

@@ -220,6 +220,7 @@ namespace Stubs
                 case "WatchNowSearch":
                     return Page(string.Join("\n", Matching(query["v1"]).Where(t => t.WatchNow).Select(t =>
                         "<a href=\"http://www.netflix.com/WatchNowMovie?movieid=" + t.Id + "&amp;trkid=1\">" + HttpUtility.HtmlEncode(t.Title) + "</a>\n" +
+                        "<a href=\"http://www.netflix.com/WatchNowMovie?movieid=" + t.Id + "&amp;trkid=2\">Play</a>\n" +
                         "<a href=\"" + WatchLink(t) + "\"><img src=\"http://cdn-0.nflximg.com/us/boxshots/small/" + t.Id + ".jpg\"/></a>")));
                 case "AllGenres":
                     return AllGenres();
