@@ -21,7 +21,7 @@ namespace Tests
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Convert.ToHexStringLower(EncryptionUtilities.ComputeMD5CheckSum(data)));
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Convert.ToHexStringLower(EncryptionUtilities.ComputeMD5CheckSum(new MemoryStream(data))));
 
-            // Callers on several threads at once each get their own data's digest.
+            // Callers on several threads at once each get the block's own digest.
             byte[] block = new byte[1 << 24];
             string digest = Convert.ToHexStringLower(EncryptionUtilities.ComputeMD5CheckSum(block));
             Task<string>[] hashes = Enumerable.Range(0, 8).Select(i => Task.Factory.StartNew(() => Convert.ToHexStringLower(i % 2 == 0 ? EncryptionUtilities.ComputeMD5CheckSum(block) : EncryptionUtilities.ComputeMD5CheckSum(new MemoryStream(block))), TaskCreationOptions.LongRunning)).ToArray();
