@@ -11,13 +11,13 @@ namespace MIXer.Ch9
         public static async Task<IList<Session>> GetFilesFromFeed(Uri feed, string eventCode)
         {
             // Fetching and parsing block, so they run on a worker task.
-            var list = await Task.Factory.StartNew<IList<Session>>(
+            return await Task.Factory.StartNew<IList<Session>>(
                 () =>
                 {
-                    var cFeed = RssFeed.Create(feed);
+                    var rssFeed = RssFeed.Create(feed);
                     var results = new List<Session>();
 
-                    foreach (var video in cFeed.Channel.Items)
+                    foreach (var video in rssFeed.Channel.Items)
                     {
                         // Session code is the text after the last "/" of the item's guid; with no
                         // "/" LastIndexOf gives -1, so the whole guid is used.
@@ -29,7 +29,7 @@ namespace MIXer.Ch9
                         {
                             // One session per enclosure, so an item with several video files
                             // yields several sessions sharing title and session code.
-                            foreach (var vUrl in video.Enclosures)
+                            foreach (var enclosure in video.Enclosures)
                             {
 
                                 //Add our info to the videos
@@ -38,7 +38,7 @@ namespace MIXer.Ch9
                                         {
                                             Abstract = video.Description,
                                             Title = video.Title,
-                                            VideoUrl = vUrl.Url,
+                                            VideoUrl = enclosure.Url,
                                             EventCode = eventCode,
                                             SessionCode = sessionCode
                                         });
@@ -48,8 +48,6 @@ namespace MIXer.Ch9
 
                     return results;
                 });
-
-            return list;
         }
     }
 }
