@@ -389,9 +389,7 @@ namespace Common.Torteno.Utilities.NetFlixAPI {
                         long id = System.Convert.ToInt64(m.Groups["movieid"].Value);
                         int length = (listFormat ? (int)System.Convert.ToInt64(m.Groups["length"].Value) : 0);
                         // The last constructor argument is always an empty string here.
-                        string al = "";
-
-                        movies[i] = new MoviePlaylist(id, title, length, al);
+                        movies[i] = new MoviePlaylist(id, title, length, "");
                         i++;
                     }
                 }
